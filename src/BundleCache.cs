@@ -96,7 +96,7 @@ internal static class BundleCache
         int next = entry.count - 1;
         if (next <= 0)
         {
-            entry.bundle.Unload(false);
+            entry.bundle?.Unload(false);
             _cache.Remove(path);
         }
         else

@@ -85,6 +85,8 @@ public class VRPMod : BaseUnityPlugin
         SetupWatcher();
     }
 
+    private void Update() => Constants.ClientState.PumpModerationLog(Time.deltaTime);
+
     
     
     private void SuppressMissingScriptLogs(string condition, string stackTrace, LogType type)
@@ -102,7 +104,7 @@ public class VRPMod : BaseUnityPlugin
     private void OnDestroy()
     {
         Config.Save();
-        _harmony?.UnpatchSelf();
+        _harmony?.UnpatchAll(_harmony.Id);
     }
 
     private void SetupWatcher()

@@ -5,14 +5,9 @@ using ServerSync;
 using UnityEngine;
 using SimpleJson;
 using System;
-using BepInEx.Bootstrap;
-using VRPMod;
-using ItemManager;
-using AzuExtendedPlayerInventory;
-using static GameConstants;
+using static ObroVio.VRPMod;
 using ObroVio.Patches.Building;
 using YamlDotNet.Core.Tokens;
-using PlayerSettings;
 using System.Text.RegularExpressions;
 namespace ObroVio.Constants;
 
@@ -124,7 +119,7 @@ public static class ClientState
                 payload = _modLogQueue.Dequeue();
             }
             var logjson = payload;
-            if(VRPMod.VRPMod.DebugMode())
+            if(VRPMod.DebugMode())
             {
             ValheimRoleplayLogger.LogInfo("SEND PAYLOAD " + logjson);
             }

@@ -1,10 +1,5 @@
 using UnityEngine;
 using ServerSync;
-using VRPMod;
-using static GameConstants;
-using Localization = GameConstants.Localization;
-using TMPro;
-using Unity;
 using static UnityEngine.UI.Image;
 using static ObroVio.Constants.MessageFormat;
 

@@ -2,12 +2,7 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using SimpleJson;
-using VRPMod;
 using ServerSync;
-using BepInEx.Bootstrap;
-using ItemManager;
-using AzuExtendedPlayerInventory;
-using static GameConstants;
 namespace ObroVio.Constants;
 
 public static class ServerState

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using ServerSync;
-using VRPMod;
+using static ObroVio.VRPMod;
 using YamlDotNet.Serialization;
 using YamlDotNet.Serialization.NamingConventions;
 

@@ -55,7 +55,7 @@ namespace ObroVio.Handlers
             _masterOverlay = VignetteHelper.CreateOverlay("MasterStatusOverlay", new Color(1f, 1f, 1f, 0f), false);
             if (_masterOverlay != null)
             {
-                _overlayImage = _masterOverlay.GetComponentInChildren<UnityEngine.UI.Image>();
+                _overlayImage = _masterOverlay.GetComponentInChildren<UnityEngine.UI.Image>(true);
             }
         }
 

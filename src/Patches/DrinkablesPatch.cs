@@ -724,7 +724,7 @@ namespace ObroVio.Patches
                 // Only a fixed message is logged normally; the exception text appears only in
                 // debug mode.
                 ZLog.LogError("error renrozo custom materials");
-                if (RENROZOMod.DebugMode()) ZLog.LogError(ex.Message);
+                if (VRPMod.DebugMode()) ZLog.LogError(ex.Message);
             }
             finally
             {
@@ -779,7 +779,7 @@ namespace ObroVio.Patches
 				}
 
 				// Fresh pickup: roll chance
-				float chance = Mathf.Clamp01(RENROZOMod._drunkChance?.Value ?? 0.05f);
+				float chance = Mathf.Clamp01(VRPMod._drunkChance?.Value ?? 0.05f);
 				if (UnityEngine.Random.value <= chance)
 				{
 					sem.AddStatusEffect(DrunkHash, resetTime: true);
@@ -821,7 +821,7 @@ namespace ObroVio.Patches
                     }
                     else
                     {
-                        if (RENROZOMod.DebugMode()) ZLog.Log("[RENROZO:Thistle] Rested not present; nothing to double");
+                        if (VRPMod.DebugMode()) ZLog.Log("[RENROZO:Thistle] Rested not present; nothing to double");
                     }
                 }
             }

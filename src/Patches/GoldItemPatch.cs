@@ -3,6 +3,7 @@ using Jotunn.Managers;
 using System;
 using UnityEngine;
 using ObroVio.Helpers;
+using ObroVio.Patches.Building;
 
 namespace ObroVio.Patches
 {
@@ -71,6 +72,7 @@ namespace ObroVio.Patches
             PrefabManager.OnVanillaPrefabsAvailable += GoldItemPatch.CraftGoldItems;
             PrefabManager.OnVanillaPrefabsAvailable += ValonPatch.ValonItems;
             PrefabManager.OnVanillaPrefabsAvailable += StoneAgePatch.StoneAgeItems;
+            PrefabManager.OnPrefabsRegistered += DrinkablesPatch.AddCustomDrinks;
         }
     }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using UnityEngine;
 using ObroVio.Data;
 using ObroVio.Helpers;
-using static Heightmap;
 
 namespace ObroVio.Patches
 {

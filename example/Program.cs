@@ -1,10 +1,12 @@
 // The start: does the game's part. It loads the plug-in as the game would, starts a world (a client
 // of a server in this process), prints what the plug-in registered, then lets a local player consume
-// each item named on the command line and runs a few frames.
+// each item named on the command line and runs a few frames, which send its moderation logs to the
+// web service (stubs/VrpApi, when it runs).
 using BepInEx;
 using Jotunn.Configs;
 using Jotunn.Managers;
 using ObroVio;
+using ObroVio.Constants;
 using UnityEngine;
 
 Paths.ConfigPath = Path.Combine(Directory.GetCurrentDirectory(), "BepInEx", "config");
@@ -46,6 +48,7 @@ foreach (string name in args)
     Console.WriteLine($"\n{name}: {(consumed ? "consumed" : "not consumed")}");
     Console.WriteLine("  effects: " + string.Join(", ", player.GetSEMan().GetStatusEffects().Select(se => $"{se.m_name} ({se.m_time} s in)")));
     Console.WriteLine("  foods: " + string.Join(", ", player.m_foods.Select(f => $"{f.m_name} {f.m_time} s left")));
+    ClientState.SendModerationLog(player.GetPlayerName(), "0", name, "consume", player.GetPlayerName(), consumed ? "consumed" : "not consumed");
 }
 
 for (int frame = 0; frame < 3; frame++) GameHost.Frame(1f / 60f);

@@ -97,7 +97,6 @@ public class ZPackage
         return m_stream.ToArray();
     }
 
-    public int Size() => (int)GetArray().Length;
     public void SetPos(int pos) => m_stream.Position = pos;
 
     public void Clear()

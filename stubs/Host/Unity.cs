@@ -319,7 +319,6 @@ namespace UnityEngine
         }
 
         public void SetPixel(int x, int y, Color color) => m_pixels[y * width + x] = color;
-        public Color GetPixel(int x, int y) => m_pixels[y * width + x];
         public void Apply() { }
     }
 

@@ -13,6 +13,7 @@ internal static class World
 
     private static readonly Lazy<VRPMod> s_plugin = new(() =>
     {
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(ConfigDir, recursive: true);
         Paths.ConfigPath = ConfigDir;
         Paths.PluginPath = AppContext.BaseDirectory;
         VRPMod plugin = new GameObject("BepInEx_Manager").AddComponent<VRPMod>();

@@ -106,7 +106,7 @@ internal class Api
     /// </summary>
     public static IEnumerator ServerGetWhitelist()
     {
-        UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:3333/whitelist/");
+        using UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:3333/whitelist/");
         
         yield return request.SendWebRequest();  
         
@@ -144,7 +144,7 @@ internal class Api
     /// </summary>
     public static IEnumerator ServerGetGroups()
     {
-        UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:3333/groups/");
+        using UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:3333/groups/");
         
         yield return request.SendWebRequest();  
             
@@ -180,7 +180,7 @@ internal class Api
     /// </summary>
     public static IEnumerator ServerGetRecipes()
     {
-        UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:3333/recipes");
+        using UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:3333/recipes");
         
         yield return request.SendWebRequest();  
             
@@ -199,7 +199,7 @@ internal class Api
     /// </summary>
     public static IEnumerator ServerGetPieces()
     {
-        UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:3333/pieces");
+        using UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:3333/pieces");
         
         yield return request.SendWebRequest();  
             
@@ -215,7 +215,7 @@ internal class Api
     
     public static IEnumerator ServerGetSkillcaps()
     {
-        UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:3333/skills");
+        using UnityWebRequest request = UnityWebRequest.Get("http://127.0.0.1:3333/skills");
         
         yield return request.SendWebRequest();  
             

@@ -80,7 +80,9 @@ internal static class BundleCache
             }
         }
 
-        _cache[path] = (bundle, 1);
+        // A bundle that failed to load is not cached, so the next Acquire tries again.
+        if (bundle != null)
+            _cache[path] = (bundle, 1);
         return bundle;
     }
 
@@ -96,7 +98,7 @@ internal static class BundleCache
         int next = entry.count - 1;
         if (next <= 0)
         {
-            entry.bundle?.Unload(false);
+            entry.bundle.Unload(false);
             _cache.Remove(path);
         }
         else

@@ -34,7 +34,8 @@ public static class ClientState
 
     public static bool isAdmin()
     {
-        if (Game.instance != null && Game.instance.m_playerProfile != null)
+        // A listed name counts only for a player the server has made admin; the name alone grants nothing.
+        if (Game.instance != null && Game.instance.m_playerProfile != null && ZNet.instance != null && ZNet.instance.LocalPlayerIsAdminOrHost())
         {
             var playerName = Game.instance.m_playerProfile.m_playerName.Trim().ToUpperInvariant();
             return admins.Any(admin => admin.Trim().ToUpperInvariant() == playerName);

@@ -40,11 +40,12 @@ namespace ObroVio.Handlers
             }
 
             targetPackage.m_writer.Flush();
-            // The target's contents are replaced, not appended to. After Write its position sits
-            // at the end of the data.
+            // The target's contents are replaced, not appended to. Its position goes back to the
+            // start so the parameters can be read.
             targetPackage.m_stream.SetLength(buffer.Length);
             targetPackage.m_stream.Position = 0;
             targetPackage.m_stream.Write(buffer, 0, buffer.Length);
+            targetPackage.m_stream.Position = 0;
         }
     }
 }

@@ -58,8 +58,8 @@ namespace ObroVio.Helpers
                 return;
             }
 
-            // For a food prefab named X, the duplicate check looks for a piece named "ST_X".
-            string pieceName = $"ST_{foodPrefab.name}";
+            // The piece is built from the food prefab itself, so it carries the prefab's name.
+            string pieceName = foodPrefab.name;
 
             // A repeated call for the same food is skipped once that piece exists.
             if (PieceManager.Instance.GetPiece(pieceName) != null)

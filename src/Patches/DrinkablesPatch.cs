@@ -817,7 +817,7 @@ namespace ObroVio.Patches
 
                     if (rested != null)
                     {
-                        rested.m_time += 5f;
+                        rested.m_time -= 5f;
                     }
                     else
                     {

@@ -31,12 +31,13 @@ public static class ZLog
 public class ZNet : MonoBehaviour
 {
     public static ZNet instance;
-    internal static bool s_server, s_dedicated;
+    internal static bool s_server, s_dedicated, s_admin;
     private const long LocalUID = 1;
 
     public static long GetUID() => LocalUID;
     public bool IsServer() => s_server;
     public bool IsDedicated() => s_dedicated;
+    public bool LocalPlayerIsAdminOrHost() => s_server || s_admin;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
@@ -368,6 +369,9 @@ public static class GameHost
         FillVanilla(new GameObject("_ObjectDB").AddComponent<ObjectDB>());
         Jotunn.Managers.PrefabManager.RaiseWorldEvents();
     }
+
+    /// <summary>The server's admin list names the local player, or no longer does.</summary>
+    public static void GrantAdmin(bool admin) => ZNet.s_admin = admin;
 
     /// <summary>The local player: a networked object owned here, with an empty SEMan and no food.</summary>
     public static Player SpawnPlayer(string name)

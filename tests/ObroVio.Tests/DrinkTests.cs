@@ -46,17 +46,18 @@ public class DrinkTests
     }
 
     [Fact]
-    public void RolledThistleHalvesEveryFoodAndAddsFiveToRested()
+    public void RolledThistleHalvesEveryFoodAndExtendsRestedByFive()
     {
         Player player = World.SpawnPlayer(drunkChance: 0f);
         player.m_foods.Add(new Player.Food { m_name = "CookedMeat", m_time = 1200f });
         player.m_foods.Add(new Player.Food { m_name = "Raspberry", m_time = 20f });
         StatusEffect rested = player.GetSEMan().AddStatusEffect("Rested".GetStableHashCode());
+        rested.m_time = 100f;
 
         Assert.True(Consume(player, "RolledThistle"));
 
         Assert.Equal(new[] { 600f, 10f }, player.m_foods.Select(f => f.m_time));
-        Assert.Equal(5f, rested.m_time);
+        Assert.Equal(95f, rested.m_time);
         Assert.Contains("Thistled", Effects(player));
     }
 

@@ -25,7 +25,7 @@ public class PlayerNameTests
     }
 
     [Fact]
-    public void AdminIsMatchedByProfileNameIgnoringCaseAndSpaces()
+    public void AdminNeedsTheServersGrantAndAListedNameIgnoringCaseAndSpaces()
     {
         _ = World.Plugin;
         PlayerProfile profile = Game.instance.m_playerProfile;
@@ -33,6 +33,8 @@ public class PlayerNameTests
         try
         {
             profile.m_playerName = " admin ";
+            Assert.False(ClientState.isAdmin());
+            GameHost.GrantAdmin(true);
             Assert.True(ClientState.isAdmin());
             profile.m_playerName = "Astrid";
             Assert.False(ClientState.isAdmin());
@@ -40,6 +42,7 @@ public class PlayerNameTests
         finally
         {
             profile.m_playerName = name;
+            GameHost.GrantAdmin(false);
         }
     }
 }
@@ -65,6 +68,7 @@ public class RoutedRpcDataTests
 
         Assert.Equal((11L, 22L, 33L, 44L, 55u, 66), (data.m_msgID, data.m_senderPeerID, data.m_targetPeerID, data.m_targetZDO.UserID, data.m_targetZDO.ID, data.m_methodHash));
         Assert.Equal(new byte[] { 1, 2, 3 }, data.m_parameters.GetArray());
+        Assert.Equal(1, data.m_parameters.m_reader.ReadByte());
 
         data.Clear();
 
@@ -154,6 +158,11 @@ public class SmallHelperTests
         Assert.True(tankard);
         Assert.Null(BundleCache.Acquire("nosuchbundle"));
         BundleCache.Release("nosuchbundle");
+        string late = Path.Combine(World.ConfigDir, "latebundle");
+        Assert.Null(BundleCache.Acquire(late));
+        File.WriteAllText(late, "LateMead ItemDrop\n");
+        Assert.NotNull(BundleCache.Acquire(late));
+        BundleCache.Release(late);
     }
 
     [Fact]

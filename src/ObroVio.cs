@@ -27,7 +27,7 @@ public class VRPMod : BaseUnityPlugin
     internal const string Author = "Meldevia";
     private const string VRPCoreGUID = "Meldevia.VRPCore";
     private const string ModGUID = "Meldevia.ObroVio";
-    private readonly Harmony _harmony = new Harmony("Meldevia.ObroVio");
+    private readonly Harmony _harmony = new Harmony(ModGUID);
 
     private static readonly string ConfigFileName = "Meldevia.ObroVio.cfg";
     private static readonly string ConfigFileFullPath = BepInEx.Paths.ConfigPath + System.IO.Path.DirectorySeparatorChar + ConfigFileName;

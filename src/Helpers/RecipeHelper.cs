@@ -23,8 +23,8 @@ namespace ObroVio.Helpers
                 if (go)
                 {
                     // true asks Jotunn to resolve mock references in the prefab to vanilla assets.
-                    CustomItem customItemBallistaBolt = new CustomItem(go, true, ic);
-                    ItemManager.Instance.AddItem(customItemBallistaBolt);
+                    CustomItem customItem = new CustomItem(go, true, ic);
+                    ItemManager.Instance.AddItem(customItem);
                     if (VRPMod.DebugMode())
                     {
                         ZLog.Log("vrp added item " + prefabname);

@@ -606,13 +606,13 @@ namespace ObroVio.Patches
                 };
                 // Cloned from the vanilla Thistle. Its consume effect is the Thistled slow; the
                 // food shortening comes from the postfix below.
-                var rolledThis = new CustomItem("RolledThistle", "Thistle", thistleConfig);
-                rolledThis.ItemDrop.m_itemData.m_shared.m_itemType = ItemDrop.ItemData.ItemType.Consumable;
-                rolledThis.ItemDrop.m_itemData.m_shared.m_name = "Rolled Thistle";
-                rolledThis.ItemDrop.m_itemData.m_shared.m_maxStackSize = 20;
-                rolledThis.ItemDrop.m_itemData.m_shared.m_weight = 0.5f;
-                rolledThis.ItemDrop.m_itemData.m_shared.m_consumeStatusEffect = _smokedthistle.StatusEffect;
-                ItemManager.Instance.AddItem(rolledThis);
+                var rolledThistle = new CustomItem("RolledThistle", "Thistle", thistleConfig);
+                rolledThistle.ItemDrop.m_itemData.m_shared.m_itemType = ItemDrop.ItemData.ItemType.Consumable;
+                rolledThistle.ItemDrop.m_itemData.m_shared.m_name = "Rolled Thistle";
+                rolledThistle.ItemDrop.m_itemData.m_shared.m_maxStackSize = 20;
+                rolledThistle.ItemDrop.m_itemData.m_shared.m_weight = 0.5f;
+                rolledThistle.ItemDrop.m_itemData.m_shared.m_consumeStatusEffect = _smokedthistle.StatusEffect;
+                ItemManager.Instance.AddItem(rolledThistle);
 
                 // ==== MUSH ====
                 string mWayAle = "MushWayfinder";

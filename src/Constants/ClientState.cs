@@ -119,15 +119,14 @@ public static class ClientState
                 if (_modLogQueue.Count == 0) break;
                 payload = _modLogQueue.Dequeue();
             }
-            var logjson = payload;
             if(VRPMod.DebugMode())
             {
-            ValheimRoleplayLogger.LogInfo("SEND PAYLOAD " + logjson);
+            ValheimRoleplayLogger.LogInfo("SEND PAYLOAD " + payload);
             }
                                     
-            if (string.IsNullOrEmpty(logjson)) break;
+            if (string.IsNullOrEmpty(payload)) break;
 
-            ZRoutedRpc.instance.InvokeRoutedRPC("ServerModerationLog", new object[] { logjson });
+            ZRoutedRpc.instance.InvokeRoutedRPC("ServerModerationLog", new object[] { payload });
 
             _modLogTokens -= 1f;
         }

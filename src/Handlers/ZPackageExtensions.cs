@@ -28,7 +28,7 @@ namespace ObroVio.Handlers
             // The length is capped at the bytes left in the source, so an oversized prefix reads
             // what is there instead of throwing. For example, a prefix of 1000 with 10 bytes left
             // reads 10.
-            var bufferLength = (int)System.Math.Max(0L, System.Math.Min((long)arrayLength, remaining));
+            var bufferLength = (int)System.Math.Max(0L, System.Math.Min(arrayLength, remaining));
 
             var buffer = new byte[bufferLength];
             var bytesRead = sourcePackage.m_reader.Read(buffer, 0, bufferLength);

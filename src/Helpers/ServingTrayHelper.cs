@@ -6,7 +6,6 @@ using ObroVio.Data;
 namespace ObroVio.Helpers
 {
     using Jotunn.Managers;
-    using System.Linq;
     using System.Runtime.CompilerServices;
 
     public static class ServingTrayHelper
@@ -72,7 +71,6 @@ namespace ObroVio.Helpers
             string displayName = itemDrop.GetHoverName();
             // Missing shared item data gives an empty description rather than throwing.
             string description = itemDrop.m_itemData?.m_shared?.m_description ?? "";
-            Sprite icon = itemDrop.m_itemData?.m_shared?.m_icons?.FirstOrDefault();
 
             CreatePrefabForServingTray(foodPrefab, foodPrefabName, description, category, displayName);
         }

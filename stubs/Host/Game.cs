@@ -291,7 +291,6 @@ public class ItemDrop : MonoBehaviour
             public string m_name = "";
             public string m_description = "";
             public ItemType m_itemType = ItemType.Material;
-            public Sprite[] m_icons = Array.Empty<Sprite>();
             public int m_maxStackSize = 1;
             public float m_weight = 1f;
             public string m_ammoType = "";

@@ -1,7 +1,5 @@
 using UnityEngine;
 using ServerSync;
-using static UnityEngine.UI.Image;
-using static ObroVio.Constants.MessageFormat;
 
 namespace ObroVio.Constants;
 

@@ -5,8 +5,6 @@ using ObroVio.Helpers;
 
 namespace ObroVio.Handlers
 {
-    using System.Runtime.CompilerServices;
-
     public class StatusOverlayManager : MonoBehaviour
     {
         private static StatusOverlayManager _instance;

@@ -2,7 +2,6 @@ using Jotunn.Configs;
 using Jotunn.Entities;
 using Jotunn.Managers;
 using System;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using ObroVio.Data;
 

@@ -6,7 +6,6 @@ using ObroVio.Data;
 namespace ObroVio.Helpers
 {
     using Jotunn.Managers;
-    using System.Runtime.CompilerServices;
 
     public static class ServingTrayHelper
     {

@@ -5,8 +5,6 @@ using UnityEngine.UI;
 
 namespace ObroVio.Helpers
 {
-    using System.Runtime.CompilerServices;
-
     public static class VignetteHelper
     {
         /// <summary>
@@ -19,7 +17,7 @@ namespace ObroVio.Helpers
         /// </summary>
         public static GameObject CreateOverlay(string name, Color color, bool startEnabled = false)
         {
-            // 1. Setup Root Canvas
+            // Root canvas
             GameObject obj = new GameObject(name);
             // The overlay survives scene loads, so whoever calls this owns destroying it.
             UnityEngine.Object.DontDestroyOnLoad(obj);
@@ -33,7 +31,7 @@ namespace ObroVio.Helpers
             scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
             scaler.referenceResolution = new Vector2(1920, 1080);
 
-            // 2. Setup Vignette Graphic Image Holder
+            // Vignette image holder
             GameObject imgObj = new GameObject("VignetteImage");
             imgObj.transform.SetParent(obj.transform);
 

@@ -1,7 +1,5 @@
 namespace ObroVio.MessageRouter
 {
-    using System.Runtime.CompilerServices;
-
     /// <summary>
     /// Base class for handlers that process routed RPC data.
     /// </summary>

@@ -78,11 +78,11 @@ internal static class BundleCache
                     }
                 }
             }
+
+            // Only a loaded bundle is cached; one that failed to load is tried again next Acquire.
+            _cache[path] = (bundle, 1);
         }
 
-        // A bundle that failed to load is not cached, so the next Acquire tries again.
-        if (bundle != null)
-            _cache[path] = (bundle, 1);
         return bundle;
     }
 
